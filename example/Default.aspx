@@ -38,8 +38,8 @@
     <title>GridHelper example</title>
     <script type="text/javascript" src="jquery.min.js"></script>
     <style>
-        body { width: 1600px; }
-        table { width: 60%; border-collapse: collapse; margin: 20px; background: white; }
+        body { min-width: 1300px; }
+        table { width: 60%; border-collapse: collapse; margin: 20px 0; background: white; }
         th, td { border: 1px solid #999; padding: 4px; }
         .orders-header, .stock-header { background: #ddd; }
         .pinned { background: #ffd; }

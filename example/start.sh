@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds GridHelper into example/bin and serves the example page with Mono's ASP.NET
-# (fastcgi-mono-server4) behind nginx on 127.0.0.1. Prints the page's URL, then runs until stopped.
+# (fastcgi-mono-server4) behind nginx on 127.0.0.1. Prints the page's URL once both listen, then runs until stopped.
 # Usage: bash example/start.sh [port]   (default 8080; Mono listens on port + 1)
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -33,5 +33,6 @@ http {
 EOF
 fastcgi-mono-server4 /applications=/:"$root/example" /socket=tcp:127.0.0.1:$fcgi >&2 &
 nginx -c "$run/nginx.conf" &
+until (: < /dev/tcp/127.0.0.1/$fcgi && : < /dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
 echo "http://127.0.0.1:$port/Default.aspx"
 wait
