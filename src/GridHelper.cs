@@ -195,7 +195,7 @@ public class GridHelper
 
                         if(curTable.attr('freeze_id') == null)
                         {
-                            curTable.attr('freeze_id', Date.now());
+                            curTable.attr('freeze_id', Date.now() + '_' + $('table[freeze_id]').size()); // unique when several tables start in one millisecond
                         }
 
                         var divFrozenTable;

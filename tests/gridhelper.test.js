@@ -79,6 +79,15 @@ test('job 1: the shared script once, one ready script per grid class', async () 
 
 test('job 2: each grid pins its own header copy while the window is below its header row', async () => {
   const tab = await open();
+  await scroll(tab, 0, 10);
+  for (let round = 0; round < 5; round++) { // every grid gets a new freeze_id in one scroll event
+    const ids = await tab.evaluate(() => {
+      $('table').removeAttr('freeze_id');
+      $(window).triggerHandler('scroll');
+      return $('table').map(function () { return $(this).attr('freeze_id'); }).get();
+    });
+    assert.strictEqual(new Set(ids).size, 3, 'freeze_id ' + ids);
+  }
   const orders1 = await state(tab, 'gridOrders1');
   await scroll(tab, 0, orders1.top + 200);
   const pinned1 = (await state(tab, 'gridOrders1')).frozen;
@@ -88,7 +97,6 @@ test('job 2: each grid pins its own header copy while the window is below its he
   await scroll(tab, 0, orders2.top + 200);
   const pinned2 = (await state(tab, 'gridOrders2')).frozen;
   assert.deepStrictEqual([pinned2.display, pinned2.top], ['', '0px']);
-  assert.notStrictEqual(pinned2.id, pinned1.id);
   assert.strictEqual((await state(tab, 'gridOrders1')).frozen.display, 'none');
 
   const stock = await state(tab, 'gridStock');
