@@ -32,7 +32,12 @@ http {
 }
 EOF
 fastcgi-mono-server4 /applications=/:"$root/example" /socket=tcp:127.0.0.1:$fcgi >&2 &
+mono=$!
 nginx -c "$run/nginx.conf" &
-until (: < /dev/tcp/127.0.0.1/$fcgi && : < /dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.2; done
+web=$!
+until (: < /dev/tcp/127.0.0.1/$fcgi && : < /dev/tcp/127.0.0.1/$port) 2>/dev/null; do
+    kill -0 $mono $web 2>/dev/null || exit 1
+    sleep 0.2
+done
 echo "http://127.0.0.1:$port/Default.aspx"
 wait
