@@ -63,15 +63,15 @@ function state(tab, gridId) {
 }
 
 test('job 1: the shared script once, one ready script per grid class', async () => {
+  const count = (tab, text) => tab.html.split(text).length - 1;
   const tab = await open();
-  const count = (text) => tab.html.split(text).length - 1;
-  assert.strictEqual(count('function HandleScroll('), 1);
-  assert.strictEqual(count("var tableCssClass = 'orders';"), 1);
-  assert.strictEqual(count("var tableCssClass = 'stock';"), 1);
+  assert.strictEqual(count(tab, 'function HandleScroll('), 1);
+  assert.strictEqual(count(tab, "var tableCssClass = 'orders';"), 1);
+  assert.strictEqual(count(tab, "var tableCssClass = 'stock';"), 1);
   await tab.close();
 
   const empty = await open('EmptyList.aspx');
-  assert.deepStrictEqual([empty.html.split('function HandleScroll(').length, empty.html.includes('var tableCssClass =')], [2, false]);
+  assert.deepStrictEqual([count(empty, 'function HandleScroll('), count(empty, 'var tableCssClass =')], [1, 0]);
   assert.deepStrictEqual(await empty.evaluate(() => [typeof HandleScroll, typeof CloneTable, typeof SyncTableSize]),
     ['function', 'function', 'function']);
   await empty.close();
