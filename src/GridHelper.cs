@@ -339,7 +339,8 @@ public class GridHelper
                         }
                     });
 
-                    $(window).scroll(function a() 
+                    // Namespaced by class, so a re-run of this script (each async postback) replaces its handlers
+                    $(window).unbind('scroll.' + tableCssClass).bind('scroll.' + tableCssClass, function a() 
                     {
                         $('table.' + tableCssClass).each(function(){
                             var objTable = $(this);
@@ -347,7 +348,7 @@ public class GridHelper
                         }); //End of Table traversing loop
                     });
 
-                    $(window).bind('resize', function () { 
+                    $(window).unbind('resize.' + tableCssClass).bind('resize.' + tableCssClass, function () { 
                         $('table.' + tableCssClass).each(function(){
                             var objTable = $(this);
                             HandleScroll(objTable, headerRowOnSight_CssClass, headerRowOutOfSight_CssClass, freezingPosition, ShowTableFreezingIcon);
