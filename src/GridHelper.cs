@@ -62,10 +62,6 @@ public class GridHelper
     /// </summary>
     private static void InitFreezingParameters()
     {
-        // Must run inside a Web Forms page request. HttpContext.Current.Handler is cast to Page,
-        // and the cast throws if the handler is anything else.
-        Page objPage = (Page)HttpContext.Current.Handler;
-
         //Default icons for the freezing selection that turns this feature on/off
         if (FreezeIconURL == null || FreezeIconURL == "")
         {
@@ -82,7 +78,8 @@ public class GridHelper
 
     private static void InitTableFreezingScript()
     {
-        // Also requires the current handler to be a Page; see InitFreezingParameters.
+        // Must run inside a Web Forms page request. HttpContext.Current.Handler is cast to Page,
+        // and the cast throws if the handler is anything else.
         Page objPage = (Page)HttpContext.Current.Handler;
 
         string tableFreezingScript =
