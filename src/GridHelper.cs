@@ -165,7 +165,6 @@ public class GridHelper
                         var divFrozenTable = $('#' + objTable.attr('freeze_id') + '_frozen');
 
                         var clonedTable = divFrozenTable.children(0);
-                        var tableRenderedWidth = objTable.css('width');
 
                         //If width contains '%' or just empty value set (like width=''), must sync the width value between actual table and cloned table
                         clonedTable.css('width', (parseInt(objTable.width()) + parseInt(objTable.css('border-left-width')) + parseInt(objTable.css('border-right-width'))) + 'px');
@@ -274,7 +273,6 @@ public class GridHelper
                         }
 
                         //NOTE: lastScrollLeft must be associated with each table one by one. Otherwise, it is mixed up when there are multiple tables on the same page
-                        var left_scrolling = $(document).scrollLeft();
                         if(curTable.attr('lastScrollLeft') == null || curTable.attr('lastScrollLeft') == 'undefined')
                         {
                            curTable.attr('lastScrollLeft', $(document).scrollLeft());
@@ -284,7 +282,6 @@ public class GridHelper
                         var documentScrollLeft = $(document).scrollLeft();
                         if(documentScrollLeft != curTable.attr('lastScrollLeft'))
                         {
-                            left_scrolling = documentScrollLeft - curTable.attr('lastScrollLeft');
                             curTable.attr('lastScrollLeft', documentScrollLeft);
                         }
 
@@ -337,7 +334,7 @@ public class GridHelper
                     });
 
                     // Namespaced by class, so a re-run of this script (each async postback) replaces its handlers
-                    $(window).unbind('scroll.' + tableCssClass).bind('scroll.' + tableCssClass, function a() 
+                    $(window).unbind('scroll.' + tableCssClass).bind('scroll.' + tableCssClass, function () 
                     {
                         $('table.' + tableCssClass).each(function(){
                             var objTable = $(this);
@@ -350,7 +347,6 @@ public class GridHelper
                             var objTable = $(this);
                             HandleScroll(objTable, headerRowOnSight_CssClass, headerRowOutOfSight_CssClass, freezingPosition, ShowTableFreezingIcon);
 
-                            var objTable = $(this);
                             //Don't forget to sync table's size to avoid the auto-resized value set (for example: width='100%' or width='')
                             SyncTableSize(objTable);
                         });
