@@ -62,7 +62,7 @@ function state(tab, gridId) {
   }, gridId);
 }
 
-test('job 1: the shared script once, one ready script per grid class', async () => {
+test('the shared script once, one ready script per grid class', async () => {
   const count = (tab, text) => tab.html.split(text).length - 1;
   const tab = await open();
   assert.strictEqual(count(tab, 'function HandleScroll('), 1);
@@ -77,7 +77,7 @@ test('job 1: the shared script once, one ready script per grid class', async () 
   await empty.close();
 });
 
-test('job 2: each grid pins its own header copy while the window is below its header row', async () => {
+test('each grid pins its own header copy while the window is below its header row', async () => {
   const tab = await open();
   await scroll(tab, 0, 10);
   for (let round = 0; round < 5; round++) { // every grid gets a new freeze_id in one scroll event
@@ -113,7 +113,7 @@ test('job 2: each grid pins its own header copy while the window is below its he
   await tab.close();
 });
 
-test('job 3: the pinned header row gets HeaderRowOutOfSight_CssClass only when one is set', async () => {
+test('the pinned header row gets HeaderRowOutOfSight_CssClass only when one is set', async () => {
   const tab = await open();
   await scroll(tab, 0, (await state(tab, 'gridOrders1')).top + 200);
   assert.strictEqual((await state(tab, 'gridOrders1')).frozen.headerClass, 'orders-header pinned');
@@ -122,7 +122,7 @@ test('job 3: the pinned header row gets HeaderRowOutOfSight_CssClass only when o
   await tab.close();
 });
 
-test('job 4: the pinned copy follows sideways scrolling and takes the grid width on resize', async () => {
+test('the pinned copy follows sideways scrolling and takes the grid width on resize', async () => {
   const tab = await open();
   const top = (await state(tab, 'gridOrders1')).top + 200;
   await scroll(tab, 0, top);
@@ -141,7 +141,7 @@ test('job 4: the pinned copy follows sideways scrolling and takes the grid width
   await tab.close();
 });
 
-test('job 5: the freeze icon swaps on hover and stops freezing when clicked', async () => {
+test('the freeze icon swaps on hover and stops freezing when clicked', async () => {
   const tab = await open();
   const grid = await state(tab, 'gridOrders1');
   await scroll(tab, 0, grid.top + 200);
